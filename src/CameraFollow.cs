@@ -2,10 +2,6 @@ using UnityEngine;
 using SmartData.SmartTransform;
 using BezierCurves;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Core.Enums;
-using DG.Tweening.Plugins;
-using DG.Tweening.Plugins.Options;
 
 public class CameraFollow : MonoBehaviour {
     public Transform followTarget;

@@ -1,0 +1,6 @@
+public enum ColorEntity
+{
+    player,
+    obstacle,
+    prop
+}
