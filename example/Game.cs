@@ -256,7 +256,10 @@ public class Game
     private static T Add<T>(GameObject target, params object[] fields) where T : Component, new()
     {
         var component = target.AddComponent<T>();
-        Engine.Set(component, fields);
+        if (fields.Length > 0)
+        {
+            Engine.Set(component, fields);
+        }
         return component;
     }
 

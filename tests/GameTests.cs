@@ -198,11 +198,12 @@ public class GameTests
     public void FacebookReportsTheLaunchAndEachResume()
     {
         var log = Capture();
+        int Activations() => log.ToString().Split("Facebook: app activated").Length - 1;
         var game = new Game(1);
         game.Command("pause");
-        Assert.Single(log.ToString().Split("Facebook: app activated").Skip(1));
+        Assert.Equal(1, Activations());
         game.Command("resume");
-        Assert.Equal(2, log.ToString().Split("Facebook: app activated").Length - 1);
+        Assert.Equal(2, Activations());
         var second = new GameObject("second").AddComponent<FacebookInit>();
         game.Command("wait 0.1");
         Assert.True(second == null);
