@@ -158,7 +158,7 @@ public class PlayerController : MonoBehaviour
 
     private void GoToNextBase()
     {
-        if (CurrentBase == null)
+        if (CurrentBase == null || moving)
         {
             return;
         }

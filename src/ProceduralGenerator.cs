@@ -68,8 +68,8 @@ public class ProceduralGenerator : MonoBehaviour
         Transform lastTrans = bases[1].transform.parent;
         var key1 = spline.KeyPoints[1];
         key1.Position = lastTrans.position;
-        key1.LeftHandlePosition  = controlPointAfter;
-        key1.RightHandlePosition = spline.KeyPoints[1].Position;
+        key1.LeftHandleLocalPosition  = controlPointBefore;
+        key1.RightHandleLocalPosition = controlPointAfter;
         
         // set init base
         player.CurrentBase = bases[0];

@@ -29,6 +29,12 @@ public class UILevelBehaviour : MonoBehaviour
         currScore.BindListener(UpdateLevels);
     }
 
+    private void OnDisable()
+    {
+        currScore.UnbindListener(UpdateProgressBar);
+        currScore.UnbindListener(UpdateLevels);
+    }
+
     private void UpdateLevels()
     {
         currLevelTxt.text = currLevel.value.ToString();

@@ -59,7 +59,15 @@ namespace UnityEngine
 
         public bool activeInHierarchy => activeSelf && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
 
-        public void SetActive(bool value) => activeSelf = value;
+        public void SetActive(bool value)
+        {
+            bool was = activeInHierarchy;
+            activeSelf = value;
+            if (was != activeInHierarchy)
+            {
+                Engine.Toggle(this, value ? "OnEnable" : "OnDisable");
+            }
+        }
 
         internal void Attach(Component c)
         {
@@ -275,6 +283,19 @@ namespace UnityEngine
                 b.stage = 1;
                 b.Send("Awake");
                 b.Send("OnEnable");
+            }
+        }
+
+        // A woken behaviour hears its object's hierarchy being switched on or off, as in Unity.
+        internal static void Toggle(GameObject go, string message)
+        {
+            go.components.OfType<MonoBehaviour>().Where(b => b.stage > 0 && b.enabled).ToList().ForEach(b => b.Send(message));
+            foreach (Transform child in go.transform)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    Toggle(child.gameObject, message);
+                }
             }
         }
 

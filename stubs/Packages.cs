@@ -68,6 +68,7 @@ namespace SmartData
         public bool isValid => variable != null;
 
         public void BindListener(Action listener) => variable.onWrite += listener;
+        public void UnbindListener(Action listener) => variable.onWrite -= listener;
     }
 
     public class Writer<T> : Reader<T>

@@ -73,6 +73,12 @@ public class GameTests
         Assert.Null(obstacle.GetComponent<Collider>());
         Assert.Null(obstacle.GetComponent<DOTweenAnimation>());
         Near(frozenAt, obstacle.localPosition, 1e-3f);
+
+        var target = game.player.CurrentBase.NextBase;
+        Input.keysDown.Add(KeyCode.Space);
+        game.Wait(0.1f);
+        game.Command(command);
+        Assert.Same(target.transform, game.player.transform.parent);
     }
 
     [Fact]
@@ -106,6 +112,13 @@ public class GameTests
         Assert.Equal(scheme.playerColor.ToString(), Game.GlowColor(game.player.gameObject).ToString());
         Assert.All(Object.FindObjectsOfType<SphereCollider>().Where(c => c.gameObject.layer == Game.ObstacleLayer),
             c => Assert.Equal(scheme.obstaclesColor.ToString(), Game.GlowColor(c.gameObject).ToString()));
+
+        var canvas = game.levelText.transform.parent.gameObject;
+        canvas.SetActive(false);
+        canvas.SetActive(true);
+        Single<LevelingManager>().ScoreUp();
+        game.Wait(Game.Frame);
+        Assert.InRange(game.progressBar.fillAmount, 0.001f, 0.1f);
     }
 
     [Fact]
@@ -260,6 +273,8 @@ public class GameTests
         game.Command("start");
         Near(game.player.CurrentBase.transform.parent.position, game.spline.KeyPoints[0].Position);
         Near(game.player.CurrentBase.NextBase.transform.parent.position, game.spline.KeyPoints[1].Position);
+        Near(new Vector3(0, 0, -7), game.spline.KeyPoints[1].LeftHandleLocalPosition);
+        Near(new Vector3(0, 0, 7), game.spline.KeyPoints[1].RightHandleLocalPosition);
     }
 
     [Fact]
