@@ -17,14 +17,14 @@ public class ComboManager : MonoBehaviour
     {
         if (comboTimer == null)
         {
-            comboTimer = Timer.Register(SingletonScriptableObject<GameSettings>.Instance.comboTimeWindow, () => CancelCombo());
+            comboTimer = Timer.Register(GameSettings.Instance.comboTimeWindow, () => CancelCombo());
             comboTimerVar.value             = comboTimer;
-            scoreMultiplier.value           = SingletonScriptableObject<GameSettings>.Instance.comboScoreMultiplier;
+            scoreMultiplier.value           = GameSettings.Instance.comboScoreMultiplier;
         }
         else
         {
             comboTimer.Reset();
-            scoreMultiplier.value = SingletonScriptableObject<GameSettings>.Instance.comboScoreMultiplier;
+            scoreMultiplier.value = GameSettings.Instance.comboScoreMultiplier;
         }
     }
 

@@ -33,7 +33,7 @@ public class LevelingManager : MonoBehaviour
     {
         score.value += (int)scoreMultiplier.value;
 
-        if (score.value >= SingletonScriptableObject<GameSettings>.Instance.pointsToNextLevel)
+        if (score.value >= GameSettings.Instance.pointsToNextLevel)
         {
             LevelUp();
             score.value = 0;
@@ -47,9 +47,9 @@ public class LevelingManager : MonoBehaviour
 
         // With interval 5, schemes change at levels 5, 10, 15. An interval of zero throws
         // DivideByZeroException.
-        if (currLevel.value % SingletonScriptableObject<GameSettings>.Instance.colorChangeLevelInterval == 0)
+        if (currLevel.value % GameSettings.Instance.colorChangeLevelInterval == 0)
         {
-            SingletonScriptableObject<GameSettings>.Instance.SelectNewColorScheme();
+            GameSettings.Instance.SelectNewColorScheme();
             onChangeColorDispatcher?.Dispatch();
         }
     }

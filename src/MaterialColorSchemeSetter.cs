@@ -43,17 +43,17 @@ public class MaterialColorSchemeSetter : MonoBehaviour
         Color newColor;
         switch (type)
         {
-            case ColorEntity.player:    newColor = SingletonScriptableObject<GameSettings>.Instance.currentColorScheme.playerColor;      break;
-            case ColorEntity.obstacle:  newColor = SingletonScriptableObject<GameSettings>.Instance.currentColorScheme.obstaclesColor;   break;
-            case ColorEntity.prop:      newColor = SingletonScriptableObject<GameSettings>.Instance.currentColorScheme.propsColor;       break;
-            default:                    newColor = Color.blue;                                                                           break;
+            case ColorEntity.player:    newColor = GameSettings.Instance.currentColorScheme.playerColor;      break;
+            case ColorEntity.obstacle:  newColor = GameSettings.Instance.currentColorScheme.obstaclesColor;   break;
+            case ColorEntity.prop:      newColor = GameSettings.Instance.currentColorScheme.propsColor;       break;
+            default:                    newColor = Color.blue;                                                break;
         }
 
         Color currColor = _propBlock.GetColor(glowColorShaderId);
         // Kills any running tween so two tweens never write the block at once.
         colorTween?.Kill();
-        colorTween = DOTween.To(() => currColor, x => currColor = x, newColor, SingletonScriptableObject<GameSettings>.Instance.colorChangeTweenDuration)
-                .SetEase(SingletonScriptableObject<GameSettings>.Instance.colorChangeEase)
+        colorTween = DOTween.To(() => currColor, x => currColor = x, newColor, GameSettings.Instance.colorChangeTweenDuration)
+                .SetEase(GameSettings.Instance.colorChangeEase)
                 .OnUpdate(() =>
                 { 
                     // Guards against the renderer being destroyed while the tween is still
