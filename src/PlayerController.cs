@@ -75,8 +75,7 @@ public class PlayerController : MonoBehaviour
 
             // moveLerpTime goes from 0 to 1 over the tween, so the player arrives exactly when it
             // reaches 1.
-            Vector3 lerpedPos           = Vector3.Slerp(transform.position, currTargetPos, moveLerpTime);
-            transform.position          = lerpedPos;
+            transform.position          = Vector3.Slerp(transform.position, currTargetPos, moveLerpTime);
 
             transform.LookAt(CurrentBase.transform, CurrentBase.transform.up);
         }
@@ -166,7 +165,6 @@ public class PlayerController : MonoBehaviour
         OnMoveDispatcher?.Dispatch();
 
         // Assumes the current base has a NextBase; a null one throws here.
-        Vector3 targetPosition      = CurrentBase.NextBase.transform.position;
         Vector3 Direction           = CurrentBase.NextBase.transform.position - transform.position;
 
         // The sphere cast uses the collider radius scaled by local x scale, so it matches the
@@ -174,8 +172,7 @@ public class PlayerController : MonoBehaviour
         if (!debug_ignoreObstacles && Physics.SphereCast(transform.position, collider.radius * transform.localScale.x, Direction, out RaycastHit hit, Direction.magnitude, obstaclesMask))
         {
             moveLerpTime        = 0;
-            targetPosition      = hit.point;
-            currTargetPos       = targetPosition;
+            currTargetPos       = hit.point;
             moving              = true;
             willHitObstacle     = true;
 

@@ -92,7 +92,6 @@ public class ProceduralGenerator : MonoBehaviour
         previousBase.NextBase = instance;
 
         var previous = previousBase.transform.parent;
-        Vector3 pos = Vector3.zero;
 
         // Copying the previous rotation before parenting leaves the local rotation at identity, so
         // it holds only the random tilt added below.
@@ -116,9 +115,7 @@ public class ProceduralGenerator : MonoBehaviour
 
         // Example: x tilt 10, y tilt 0 gives (0, 0.174, 0.985 + 1) scaled by (15, 10, 5) = (0,
         // 1.74, 9.92); with no tilt the offset is (0, 0, 10).
-        pos = Vector3.Scale(new Vector3(xVar, yVar, (xPos + yPos)), SectionLenght);
-
-        trans.localPosition = pos;
+        trans.localPosition = Vector3.Scale(new Vector3(xVar, yVar, (xPos + yPos)), SectionLenght);
 
         // Reparenting keeps the world pose, so sections don't nest deeper with each spawn.
         trans.SetParent(transform);
