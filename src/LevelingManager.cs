@@ -22,7 +22,7 @@ public class LevelingManager : MonoBehaviour
     
     private void Awake()
     {
-        LoadHighScore();
+        LoadHighLevel();
     }
 
     /// <summary>
@@ -60,21 +60,21 @@ public class LevelingManager : MonoBehaviour
     /// </summary>
     public void OnRestart()
     {
-        LoadHighScore();
+        LoadHighLevel();
         score.value = 0;
     }
 
     public void SaveHighLevel()
     {
         // Only raises the stored value, never lowers it.
-        int highScore = PlayerPrefs.GetInt(k_PrefsHighestLevel, 0);
-        if (currLevel.value > highScore)
+        int highestLevel = PlayerPrefs.GetInt(k_PrefsHighestLevel, 0);
+        if (currLevel.value > highestLevel)
         {
             PlayerPrefs.SetInt(k_PrefsHighestLevel, currLevel.value);
         }
     }
 
-    public void LoadHighScore()
+    public void LoadHighLevel()
     {
         // Defaults to level 1 when nothing has been saved.
         currLevel.value = PlayerPrefs.GetInt(k_PrefsHighestLevel, 1);
